@@ -72,7 +72,7 @@ public class AgentTests
     [Fact]
     public void ObservationsAreNormalized()
     {
-        Scene.Robot.transform.GetChild(0).localPosition = new Vector3(0f, 0f, StepEdge + 0.1f - (0.055876f - 0.12f));
+        Scene.Robot.transform.GetChild(0).localPosition = new Vector3(0f, 0f, StepEdge + 0.1f - Scene.Robot.transform.localPosition.z);
         Hinge(0).angle = 48f;
 
         float[] observed = Scene.Decide("").ToArray();
