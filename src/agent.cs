@@ -382,7 +382,7 @@ public class agent : Agent
     /// once. After that the flag is 0, so every later terminal condition waits DecisionPeriod
     /// action calls. The flag is not reset in OnEpisodeBegin.
     /// </summary>
-    private int flag = 5; // Flag for decision period
+    private int flag = DecisionPeriod; // Flag for decision period
     private float OffsetDistance = 0.12f;
 
     /// <summary>
@@ -412,8 +412,8 @@ public class agent : Agent
         Step.transform.localScale = new Vector3(0.4f, StepHeightInMM / 1000f, 0.3f);
 
         // Reset mechanism angles
-        TargetSprawlAngle = 0.0f;
-        TargetFBEMAngle = 0.0f;
+        TargetSprawlAngle = InitialSprawlAngle;
+        TargetFBEMAngle = InitialFBEMAngle;
 
         // initialize drive velocity
         DriveThrottle = 0;
