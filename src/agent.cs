@@ -403,7 +403,7 @@ public class agent : Agent
         transform.localPosition = new Vector3(0f, 0.04f, InitialDistanceToStair - OffsetDistance);
 
         // Randomize the step height in between [0, 6] cm
-        StepHeightInMM = (float)3f * Random.Range(0, 21);
+        StepHeightInMM = 3f * Random.Range(0, 21);
 
         // Final HELM vehicle rotation
         transform.localRotation = Quaternion.Euler(0, 0, 0);
@@ -620,7 +620,7 @@ public class agent : Agent
         // 0 - 90
         // 270 - 360
         // upright
-        if ((Vector3.Dot(transform.up, Vector3.up) >= 0f))
+        if (Vector3.Dot(transform.up, Vector3.up) >= 0f)
         {
             if (EulerRotate.x >= 0 && EulerRotate.x <= 90)
             {
@@ -635,7 +635,7 @@ public class agent : Agent
         // 0 - 90
         // 270 - 360
         // upside down
-        if ((Vector3.Dot(transform.up, Vector3.up) < 0f))
+        if (Vector3.Dot(transform.up, Vector3.up) < 0f)
         {
             if (EulerRotate.x >= 0 && EulerRotate.x <= 90)
             {
